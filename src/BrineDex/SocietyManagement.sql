@@ -1,0 +1,18 @@
+CREATE TABLE Block (BlockID int PRIMARY KEY, BlockName nvarchar(50), SocietyID int);
+CREATE TABLE Unit (UnitID int PRIMARY KEY, BlockID int, UnitName nvarchar(50), [Level] nvarchar(10), UnitNo nvarchar(10), Status nvarchar(20), AccCustCode nvarchar(20), Unit_Post2Acc nvarchar(20), Unit_Post2AccLastSyncDate datetime);
+CREATE TABLE Residents (UnitID int, Name nvarchar(100), MobileNo nvarchar(20), EmailAddress nvarchar(100), Type nvarchar(20), Status nvarchar(20));
+CREATE TABLE SocietyProfile (SocietyID int PRIMARY KEY, ManagementID int);
+CREATE TABLE TaxItem (id int PRIMARY KEY, ManagementId int, TaxCode nvarchar(20), TaxName nvarchar(100), TaxUnit decimal(18,2), isActive int);
+CREATE TABLE Invoice_ItemList (id int PRIMARY KEY, SocietyId int, ItemCode nvarchar(20), ItemName nvarchar(100), isActive nvarchar(1), Itemlist_Post2Acc nvarchar(20), Itemlist_Post2AccLastSyncDate datetime);
+CREATE TABLE Invoice_Unit (id int PRIMARY KEY, SocietyId int, UnitId int, InvoiceId nvarchar(20), Description nvarchar(200), InvoiceDate datetime, DueDate datetime, Rounding decimal(18,2), Status nvarchar(20), isPublish int, InvoiceDocType nvarchar(20), Invoice_Post2Acc nvarchar(20), Invoice_Post2AccLastSyncDate datetime);
+CREATE TABLE Invoice_UnitItem (id int PRIMARY KEY, InvoiceUnitId int, ItemId int, ItemName nvarchar(100), NetAmount decimal(18,2), TaxItemId int, TaxUnit decimal(18,2), TaxInclusive int, TaxAmount decimal(18,2), TotalAmount decimal(18,2), MiscItemSourceTable nvarchar(50), MiscItemSourceID int);
+CREATE TABLE MaintenancePayment (paymentId int PRIMARY KEY, UnitID int, paymentDocType nvarchar(20), paymentReceiptNo nvarchar(20), paymentDate datetime, paymentAmount decimal(18,2), paymentStatus int, paymentMethod nvarchar(20), offline_PayMethod nvarchar(20), offline_DetailedMethod nvarchar(50), offline_BankType nvarchar(50), offline_CashTransferRefNo nvarchar(50), offline_ChequeNo nvarchar(50), offline_ChequeDate datetime, online_paymgateway nvarchar(50), online_paymentBank nvarchar(50), CNDescription nvarchar(200), Payment_Post2Acc nvarchar(20), Payment_Post2AccLastSyncDate datetime);
+CREATE TABLE MaintenancePaymentDetails (PaymentDetailsID int PRIMARY KEY, PaymentID int, ItemID int, ItemTable nvarchar(50), AmtPaid decimal(18,2), DateClaimed datetime);
+CREATE TABLE tbLinkSQLAccGLCode (SocietyID int, Category nvarchar(50), ELDATECCode nvarchar(50), SQLAccGLCode nvarchar(50));
+CREATE TABLE Facility (FacilityID int PRIMARY KEY, FacilityName nvarchar(100));
+CREATE TABLE Booking (BookingID int PRIMARY KEY, UnitID int, FacilityID int);
+CREATE TABLE Deposit (DepositID int PRIMARY KEY, BookingID int, DepositNo nvarchar(20), DepositAmt decimal(18,2), DepositPaid int, DepositReturn int, isPaid int, ReceivedDate datetime, PayDate datetime, PayReceivedBy nvarchar(100), ForFeitReason nvarchar(200), Deposit_Post2Acc nvarchar(20), Deposit_Post2AccResult nvarchar(200), Deposit_Post2AccLastSyncDate datetime);
+CREATE TABLE ParkingLotType (ParkingLotTypeID int PRIMARY KEY, ParkingLotTypeName nvarchar(50));
+CREATE TABLE ParkingLot (ParkingLotID int PRIMARY KEY, ParkingLotTypeID int, ParkingLotNo nvarchar(20));
+CREATE TABLE ParkingLotRental (ParkingRentalID int PRIMARY KEY, ParkingLotID int);
+CREATE VIEW View_EntireSocietyLink AS SELECT Unit.UnitID, Block.SocietyID, Unit.AccCustCode FROM Unit INNER JOIN Block ON Unit.BlockID = Block.BlockID;

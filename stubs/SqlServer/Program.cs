@@ -265,13 +265,7 @@ namespace SqlServer
             bool[] IsDate = new bool[Count];
             for (int i = 0; i < Count; i++)
             {
-                try
-                {
-                    IsDate[i] = objReader.GetDataTypeName(i).ToLowerInvariant().Contains("date");
-                }
-                catch (InvalidOperationException)
-                {
-                }
+                IsDate[i] = objReader.GetDataTypeName(i).ToLowerInvariant().Contains("date");
             }
             List<object[]> Rows = new List<object[]>();
             while (objReader.Read())

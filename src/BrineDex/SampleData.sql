@@ -35,7 +35,11 @@ INSERT INTO Invoice_UnitItem VALUES
 (2, 1, 2, 'Facility Booking', 50, 2, 0, 0, 0, 50, 'Booking', 1),
 (3, 1, 2, 'Deposit Forfeited', 200, 2, 0, 0, 0, 200, 'Deposit', 4),
 (4, 1, NULL, 'Parking', 80, 2, 0, 0, 0, 80, 'ParkingLotRental', 1),
-(5, 3, 1, 'Late Payment Charge', 10, 2, 0, 0, 0, 10, NULL, NULL);
+(5, 3, 1, 'Late Payment Charge', 10, 2, 0, 0, 0, 10, NULL, NULL),
+(6, 1, 2, 'Key Card', 20, 2, 0, 0, 0, 20, 'Misc', 1),
+(7, 1, 2, 'Cancelled Booking', 30, 2, 0, 0, 0, 30, 'Booking', 9),
+(8, 3, 1, 'Admin Fee', 5, 2, 0, 0, 0, 5, 'Misc', 1),
+(9, 3, 2, 'Removed Deposit', 40, 2, 0, 0, 0, 40, 'Deposit', 9);
 INSERT INTO MaintenancePayment VALUES
 (1, 1, 'Payment', 'OR-0001', '2026-01-10', 106, 1, 'offline', 'bank', 'IBG', 'Public Bank', 'TRX-1', NULL, NULL, NULL, NULL, NULL, 'Pending', NULL),
 (2, 1, 'Payment', 'OR-0002', '2026-01-11', 50, 1, 'offline', 'cash', NULL, NULL, 'CASH-2', NULL, NULL, NULL, NULL, NULL, 'Pending', NULL),
@@ -45,6 +49,7 @@ INSERT INTO MaintenancePayment VALUES
 (6, 4, 'Payment', 'OR-0006', '2026-01-15', 90, 1, 'online', NULL, NULL, NULL, NULL, NULL, NULL, 'iPay88', 'Maybank', NULL, 'Pending', NULL),
 (7, 1, 'Payment', 'OR-0007', '2026-01-16', 20, 2, 'offline', 'cash', NULL, NULL, 'CASH-7', NULL, NULL, NULL, NULL, NULL, 'Pending', NULL),
 (8, 1, 'CreditNote', 'CN-0001', '2026-01-17', 15, 1, 'offline', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, 'Overcharge refund', 'Pending', NULL),
+(9, 4, 'Payment', 'OR-0009', '2026-01-18', 40, 1, 'offline', 'fpx', NULL, NULL, 'FPX-9', NULL, NULL, NULL, NULL, NULL, 'Pending', NULL),
 (31, 31, 'Payment', 'OR-3001', '2026-01-10', 10, 1, 'offline', 'cash', NULL, NULL, 'CASH-31', NULL, NULL, NULL, NULL, NULL, 'Pending', NULL),
 (32, 31, 'CreditNote', 'CN-3001', '2026-01-10', 5, 1, 'offline', NULL, NULL, NULL, NULL, NULL, NULL, NULL, NULL, 'Sync credit note', 'Pending', NULL);
 INSERT INTO MaintenancePaymentDetails VALUES (1, 1, 1, 'Invoice_Unit', 106, '2026-01-10'), (2, 1, 99, 'Invoice_Unit', 5, '2026-01-10');
@@ -60,6 +65,7 @@ INSERT INTO Deposit VALUES
 (3, 2, 'DP-0003', 300, 1, 1, 1, '2026-01-04', '2026-01-04', 'Office', NULL, 'Pending', NULL, NULL),
 (4, 2, 'DP-0004', 200, 1, -1, 1, '2026-01-05', '2026-01-05', 'Office', 'Damage', 'Pending', NULL, NULL),
 (5, 1, 'DP-0005', 100, 1, 0, 1, '2026-01-06', '2026-01-06', 'Guard', NULL, 'Successful', NULL, NULL),
+(6, 2, 'DP-0006', 100, 0, 1, 0, NULL, '2026-01-07', NULL, NULL, 'Pending', NULL, NULL),
 (31, 31, 'DP-3001', 100, 1, 0, 1, '2026-01-03', '2026-01-03', 'Guard', NULL, 'Pending', NULL, NULL),
 (32, 31, 'DP-3002', 100, 1, 0, 1, '2026-01-03', '2026-01-03', 'Guard', NULL, 'Pending', NULL, NULL);
 INSERT INTO ParkingLotType VALUES (1, 'Covered');

@@ -286,11 +286,12 @@ namespace BrineDex
                                                         ItemCode = "IVPR"; 
                                                     }
                                                 }
+                                                if (strSQL22 != "")
                                                 using (SqlCommand objCmd22 = new SqlCommand(strSQL22, objConn))
                                                 {
                                                     objCmd22.Parameters.AddWithValue("@ServiceID", serviceid);
 
-                                                    dtlName = objCmd22.ExecuteScalar().ToString();
+                                                    dtlName = Convert.ToString(objCmd22.ExecuteScalar());
                                                     if (dtlName != "")
                                                     {
                                                         dtlItemName = dtlName;
@@ -629,6 +630,8 @@ namespace BrineDex
                         AmountPaid = objDS.Rows[i]["paymentAmount"].ToString();
                         online_paymgateway = objDS.Rows[i]["online_paymgateway"].ToString();
                         PaymentStatus = objDS.Rows[i]["paymentStatus"].ToString();
+                        acccode = "";
+                        Description = "";
                         if (PMethod == "offline")
                         {
                             switch (offline_PayMethod)
@@ -927,11 +930,12 @@ namespace BrineDex
                                                 {
                                                     strSQL22 = "select  pt.ParkingLotTypeName + '-'+ p.ParkingLotNo   from ParkingLotRental pr inner join ParkingLot p on pr.ParkingLotID = p.ParkingLotID inner join ParkingLotType pt on p.ParkingLotTypeID =pt.ParkingLotTypeID    where ParkingRentalID = @ServiceID";
                                                 }
+                                                if (strSQL22 != "")
                                                 using (SqlCommand objCmd22 = new SqlCommand(strSQL22, objConn))
                                                 {
                                                     objCmd22.Parameters.AddWithValue("@ServiceID", serviceid);
 
-                                                    dtlName = objCmd22.ExecuteScalar().ToString();
+                                                    dtlName = Convert.ToString(objCmd22.ExecuteScalar());
                                                     if (dtlName != "")
                                                     {
                                                         dtlItemName = dtlName;
@@ -1148,6 +1152,7 @@ namespace BrineDex
                         Return = objDS.Rows[i]["DepositReturn"].ToString();
                         Paid = objDS.Rows[i]["DepositPaid"].ToString();
 
+                        Action = "";
                         if (Paid == "0" && Return == "0")
                         {
                             Action = "NotPaid";

@@ -67,8 +67,8 @@ namespace BrineDex.Tests
             Assert.Equal("SST6", Item.GetProperty("TaxCode").GetString());
             Assert.Equal("Service Tax 6%", Item.GetProperty("TaxName").GetString());
             Assert.Equal("6", Item.GetProperty("TaxAmount").GetString());
-            // Booking, Deposit and ParkingLotRental items are named after their source
-            Assert.Equal(new[] { "Maintenance Fee", "BBQ Pit", "Function Hall-Deposit Forfeited", "Covered-P12" }, Values(Items, "ItemName"));
+            // Booking, Deposit and ParkingLotRental items are named after their source; others, or a source gone, keep their own name
+            Assert.Equal(new[] { "Maintenance Fee", "BBQ Pit", "Function Hall-Deposit Forfeited", "Covered-P12", "Key Card", "Cancelled Booking" }, Values(Items, "ItemName"));
             Assert.Equal("IVPR", Items[3].GetProperty("ItemCode").GetString());
         }
 
@@ -117,14 +117,15 @@ namespace BrineDex.Tests
         {
             JsonElement Payments = objService.Call("GetPayments", "{\"Sid\":\"1\"}");
 
-            Assert.Equal(new[] { "1", "2", "3", "4", "5", "6" }, Values(Payments, "PaymentID"));
-            Assert.Equal(new[] { "310-100", "310-200", "310-300", "310-400", "310-500", "310-600" }, Values(Payments, "PaymentMethod"));
+            Assert.Equal(new[] { "1", "2", "3", "4", "5", "6", "9" }, Values(Payments, "PaymentID"));
+            // an offline method with no case gets no account and no description of its own, nor the row's before it
+            Assert.Equal(new[] { "310-100", "310-200", "310-300", "310-400", "310-500", "310-600", "" }, Values(Payments, "PaymentMethod"));
             string[] Descriptions = Values(Payments, "Description");
             Assert.Equal(new[] { "Transfer/Bank In - TRX-1", "Cash - CASH-2", "Card - CARD-3", "ewallet - EW-4" }, Descriptions.Take(4));
             Assert.StartsWith("Cheque - CHQ-5 (", Descriptions[4]);
             Assert.Contains("2026", Descriptions[4]);
-            Assert.Equal("iPay88 - Maybank", Descriptions[5]);
-            Assert.Equal(new[] { "TRX-1", "CASH-2", "CARD-3", "EW-4", "CHQ-5", "" }, Values(Payments, "ChequeNo"));
+            Assert.Equal(new[] { "iPay88 - Maybank", "" }, Descriptions.Skip(5));
+            Assert.Equal(new[] { "TRX-1", "CASH-2", "CARD-3", "EW-4", "CHQ-5", "", "" }, Values(Payments, "ChequeNo"));
             JsonElement Payment = Payments[0];
             Assert.Equal("OR-0001", Payment.GetProperty("ReceiptNo").GetString());
             Assert.Equal("10 Jan 2026", Payment.GetProperty("PaymentDate").GetString());
@@ -155,7 +156,7 @@ namespace BrineDex.Tests
             Assert.Equal(new[] { "DN-0001" }, Values(Notes, "InvoiceNo"));
             Assert.Equal("08 Jan 2026", Notes[0].GetProperty("InvoiceDate").GetString());
             Assert.Equal("C002", Notes[0].GetProperty("InvoiceCustCode").GetString());
-            Assert.Equal(new[] { "Late Payment Charge" }, Values(Notes[0].GetProperty("invoiceItems"), "ItemName"));
+            Assert.Equal(new[] { "Late Payment Charge", "Admin Fee", "Removed Deposit" }, Values(Notes[0].GetProperty("invoiceItems"), "ItemName"));
         }
 
         [Fact]
@@ -175,8 +176,8 @@ namespace BrineDex.Tests
         {
             JsonElement Deposits = objService.Call("GetDeposit", "{\"Sid\":\"1\"}");
 
-            Assert.Equal(new[] { "DP-0001", "DP-0002", "DP-0003", "DP-0004" }, Values(Deposits, "DepositNo"));
-            Assert.Equal(new[] { "NotPaid", "Paid", "Return", "Forfeit" }, Values(Deposits, "Action"));
+            Assert.Equal(new[] { "DP-0001", "DP-0002", "DP-0003", "DP-0004", "DP-0006" }, Values(Deposits, "DepositNo"));
+            Assert.Equal(new[] { "NotPaid", "Paid", "Return", "Forfeit", "" }, Values(Deposits, "Action"));
             Assert.Equal(new[] { "240-100" }, Values(Deposits, "DepositAcc").Distinct());
             Assert.Equal(new[] { "320-000" }, Values(Deposits, "Deposit2Acc").Distinct());
             Assert.Equal(new[] { "532-000" }, Values(Deposits, "DepositForfeitAcc").Distinct());

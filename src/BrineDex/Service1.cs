@@ -643,13 +643,13 @@ namespace BrineDex
                                     offline_ChequeNo = offline_CashTransferRefNo;
                                     break;
                                 case "cash":
-                                    acccode = acccode = GetSQLAccLinkGLCode("PaymentMethod", "cash", Sid);
+                                    acccode = GetSQLAccLinkGLCode("PaymentMethod", "cash", Sid);
                                     
                                     Description = "Cash - " + offline_CashTransferRefNo;
                                     offline_ChequeNo = offline_CashTransferRefNo;
                                     break;
                                 case "card":
-                                    acccode = acccode = GetSQLAccLinkGLCode("PaymentMethod", "card", Sid);
+                                    acccode = GetSQLAccLinkGLCode("PaymentMethod", "card", Sid);
 
                                     Description = "Card - " + offline_CashTransferRefNo;
                                     offline_ChequeNo = offline_CashTransferRefNo;
@@ -1145,7 +1145,7 @@ namespace BrineDex
                         PMethod = "";
                         AmountPaid = objDS.Rows[i]["DepositAmt"].ToString();
                         DepositAccCode = objDS.Rows[i]["DpAccCode"].ToString() == "" ? "PREPAYCUST" : objDS.Rows[i]["DpAccCode"].ToString();
-                        Deposit2AccCode = objDS.Rows[i]["Dp2AccCode"].ToString() == "" ? "320-000" : objDS.Rows[i]["Dp2AccCode"].ToString(); ;
+                        Deposit2AccCode = objDS.Rows[i]["Dp2AccCode"].ToString() == "" ? "320-000" : objDS.Rows[i]["Dp2AccCode"].ToString();
                         DepositForfeitAccCode = objDS.Rows[i]["DpForfeitAccCode"].ToString() == "" ? "532-000" : objDS.Rows[i]["DpForfeitAccCode"].ToString();
 
                         DocDate = string.Format("{0:dd MMM yyyy}", objDS.Rows[i]["PayDate"]);

@@ -226,7 +226,6 @@ namespace BrineDex
                         if (id != "")
                         {
                             InvoiceItemList = new List<InvoiceDtl>();
-                            InvoiceDtl objInv = new InvoiceDtl();
 
                             string servicetable;
                             string serviceid;
@@ -677,7 +676,6 @@ namespace BrineDex
                         if (id != "")
                         {
                             PaymentDetailsList = new List<PaymentDetails>();
-                            PaymentDetails objInv = new PaymentDetails();
 
                             string PaymentDetailsID;
                             string PaymentsInvoiceNo;
@@ -699,7 +697,6 @@ namespace BrineDex
 
                                 for (int x = 0; x < objDS2.Rows.Count; x++)
                                 {
-                                    string dtlName = "";
                                     PaymentDetailsID = objDS2.Rows[x]["PaymentDetailsID"].ToString();
                                     PaymentsInvoiceNo = objDS2.Rows[x]["InvoiceNo"].ToString();
                                     PaymentDetailAmt = objDS2.Rows[x]["AmtPaid"].ToString();
@@ -873,7 +870,6 @@ namespace BrineDex
                         if (id != "")
                         {
                             InvoiceItemList = new List<InvoiceDtl>();
-                            InvoiceDtl objInv = new InvoiceDtl();
 
                             string servicetable;
                             string serviceid;
@@ -1116,7 +1112,6 @@ namespace BrineDex
                 string DepositForfeitAccCode = "";
                 string DepositAccCode = "";
                 string Deposit2AccCode = "";
-                string DocDate = "";
                 string Paid = "";
                 string Return = "";
                 SqlCommand objCmd = new SqlCommand(strSQL, objConn);
@@ -1148,7 +1143,6 @@ namespace BrineDex
                         Deposit2AccCode = objDS.Rows[i]["Dp2AccCode"].ToString() == "" ? "320-000" : objDS.Rows[i]["Dp2AccCode"].ToString();
                         DepositForfeitAccCode = objDS.Rows[i]["DpForfeitAccCode"].ToString() == "" ? "532-000" : objDS.Rows[i]["DpForfeitAccCode"].ToString();
 
-                        DocDate = string.Format("{0:dd MMM yyyy}", objDS.Rows[i]["PayDate"]);
                         Return = objDS.Rows[i]["DepositReturn"].ToString();
                         Paid = objDS.Rows[i]["DepositPaid"].ToString();
 

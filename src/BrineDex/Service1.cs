@@ -587,7 +587,7 @@ namespace BrineDex
                 string ReceiptNo = "";
                 string offline_CashTransferRefNo = "";
                 string Description = "";
-                string InvoiceCustCode = "";
+                string PaymentCustCode = "";
                 string PaymentDate = "";
                 string PMethod = "";
                 string AmountPaid = "";
@@ -613,7 +613,7 @@ namespace BrineDex
                     {
                         id = objDS.Rows[i]["paymentId"].ToString();
                         ReceiptNo = objDS.Rows[i]["paymentReceiptNo"].ToString();
-                        InvoiceCustCode = objDS.Rows[i]["AccCustCode"].ToString();
+                        PaymentCustCode = objDS.Rows[i]["AccCustCode"].ToString();
                         PaymentDate = string.Format("{0:dd MMM yyyy}", objDS.Rows[i]["paymentDate"]);
 
                         PMethod = objDS.Rows[i]["paymentMethod"].ToString();
@@ -713,7 +713,7 @@ namespace BrineDex
                                 }
                             }
 
-                            Payments.Add(new Payment { PaymentID = id, ChequeNo = offline_ChequeNo, Description = Description, PaymentCustCode = InvoiceCustCode, PaymentAmount = AmountPaid, PaymentDate = PaymentDate, PaymentMethod = acccode, ReceiptNo = ReceiptNo, PayStatus= PaymentStatus, PayDetails = PaymentDetailsList });
+                            Payments.Add(new Payment { PaymentID = id, ChequeNo = offline_ChequeNo, Description = Description, PaymentCustCode = PaymentCustCode, PaymentAmount = AmountPaid, PaymentDate = PaymentDate, PaymentMethod = acccode, ReceiptNo = ReceiptNo, PayStatus= PaymentStatus, PayDetails = PaymentDetailsList });
                         }
 
                     }
@@ -1002,7 +1002,7 @@ namespace BrineDex
                 string ReceiptNo = "";
                 string offline_CashTransferRefNo = "";
                 string Description = "";
-                string InvoiceCustCode = "";
+                string PaymentCustCode = "";
                 string PaymentDate = "";
                 string PMethod = "";
                 string AmountPaid = "";
@@ -1029,7 +1029,7 @@ namespace BrineDex
                         id = objDS.Rows[i]["paymentId"].ToString();
                         ReceiptNo = objDS.Rows[i]["paymentReceiptNo"].ToString();
                         Description = objDS.Rows[i]["CNDescription"].ToString();
-                        InvoiceCustCode = objDS.Rows[i]["AccCustCode"].ToString();
+                        PaymentCustCode = objDS.Rows[i]["AccCustCode"].ToString();
                         PaymentDate = string.Format("{0:dd MMM yyyy}", objDS.Rows[i]["paymentDate"]);
 
                         PMethod = objDS.Rows[i]["paymentMethod"].ToString();
@@ -1049,7 +1049,7 @@ namespace BrineDex
                         {
                             acccode = GetSQLAccLinkGLCode("CN", "CNItemCode", Sid);
  
-                            Payments.Add(new Payment { PaymentID = id, ChequeNo = offline_ChequeNo, Description = Description, PaymentCustCode = InvoiceCustCode, PaymentAmount = AmountPaid, PaymentDate = PaymentDate, PaymentMethod = acccode, ReceiptNo = ReceiptNo, PayStatus = PaymentStatus, PayDetails = PaymentDetailsList });
+                            Payments.Add(new Payment { PaymentID = id, ChequeNo = offline_ChequeNo, Description = Description, PaymentCustCode = PaymentCustCode, PaymentAmount = AmountPaid, PaymentDate = PaymentDate, PaymentMethod = acccode, ReceiptNo = ReceiptNo, PayStatus = PaymentStatus, PayDetails = PaymentDetailsList });
                         }
 
                     }
@@ -1102,12 +1102,12 @@ namespace BrineDex
                     "\r\n  left join View_EntireSocietyLink vesl on vesl.UnitID = b.UnitID where vesl.SocietyId =@Sid and isnull(Deposit_Post2Acc,'') ='Pending'  ";
 
                 string id = "";
-                string InvoiceNo = "";
+                string DepositNo = "";
                 string Description = "";
-                string InvoiceCustCode = "";
+                string DepositCustomerCode = "";
                 string PaymentDate = "";
                 string PMethod = "";
-                string AmountPaid = "";
+                string DepositAmt = "";
                 string Action = "";
                 string DepositForfeitAccCode = "";
                 string DepositAccCode = "";
@@ -1132,13 +1132,13 @@ namespace BrineDex
                     for (int i = 0; i < objDS.Rows.Count; i++)
                     {
                         id = objDS.Rows[i]["DepositID"].ToString();
-                        InvoiceNo = objDS.Rows[i]["DepositNo"].ToString();
+                        DepositNo = objDS.Rows[i]["DepositNo"].ToString();
                         Description = objDS.Rows[i]["FacilityName"].ToString();
-                        InvoiceCustCode = objDS.Rows[i]["AccCustCode"].ToString();
+                        DepositCustomerCode = objDS.Rows[i]["AccCustCode"].ToString();
                         PaymentDate = string.Format("{0:dd MMM yyyy}", objDS.Rows[i]["PayDate"]);
 
                         PMethod = "";
-                        AmountPaid = objDS.Rows[i]["DepositAmt"].ToString();
+                        DepositAmt = objDS.Rows[i]["DepositAmt"].ToString();
                         DepositAccCode = objDS.Rows[i]["DpAccCode"].ToString() == "" ? "PREPAYCUST" : objDS.Rows[i]["DpAccCode"].ToString();
                         Deposit2AccCode = objDS.Rows[i]["Dp2AccCode"].ToString() == "" ? "320-000" : objDS.Rows[i]["Dp2AccCode"].ToString();
                         DepositForfeitAccCode = objDS.Rows[i]["DpForfeitAccCode"].ToString() == "" ? "532-000" : objDS.Rows[i]["DpForfeitAccCode"].ToString();
@@ -1166,7 +1166,7 @@ namespace BrineDex
 
  
                         Deposits.Add(new Deposit { DepositAcc  = DepositAccCode , Deposit2Acc = Deposit2AccCode  , DepositForfeitAcc = DepositForfeitAccCode , 
-                            DepositID= id,  DepositNo = InvoiceNo, DocumentDate = PaymentDate , Description = Description , DepositCustomerCode = InvoiceCustCode, DocAmt = AmountPaid, TaxDate = "" , PaymentMethod = PMethod , Action = Action});
+                            DepositID= id,  DepositNo = DepositNo, DocumentDate = PaymentDate , Description = Description , DepositCustomerCode = DepositCustomerCode, DocAmt = DepositAmt, TaxDate = "" , PaymentMethod = PMethod , Action = Action});
 
           
 
